@@ -241,8 +241,8 @@ internal static class TotemWindow
 
     title.text = Module.T("Тотем уменьшения", "Shrinking totem");
     zoneText.text = Module.T("Зона: ", "Zone: ") + Of.ZoneText() + Module.T(". Своя зона: E на метке «радиус» или «угол 1» / «угол 2», затем E на тотеме.", ". Own zone: E on a radius or corner 1 / corner 2 mark, then E on the totem.");
-    // Only shown to those allowed to change sizes, and only while the zone is not Off.
-    zoneReset.gameObject.SetActive(may && Of.Zone.Shape is not Zone.Off);
+    // Only shown to those allowed to change sizes, and only while the totem has its own zone.
+    zoneReset.gameObject.SetActive(may && Of.Zone.Shape is not ShrinkMath.Shape.Default);
     status.text = list.Count is 0 ? Module.T("Ручных зверей в зоне тотема нет.", "No tamed creatures in the totem's zone.") : Module.T($"Ручных зверей в зоне: {list.Count}. Размер действует, пока зверь в зоне тотема.", $"Tamed creatures in the zone: {list.Count}. The size holds while a creature is in a totem's zone.") + (may ? "" : Module.T("\nМенять размеры может поставивший тотем или те, кому можно у оберега над ним.", "\nSizes are changed by who built the totem or the ones a ward over it lets in.")) + (Module.Active ? "" : Module.T("\nТотемы выключены в настройках.", "\nTotems are off in the settings."));
 
     int pages = ShrinkMath.Pages(lines.Count, PerPage);
