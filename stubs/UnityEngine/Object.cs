@@ -149,7 +149,7 @@ namespace UnityEngine
                 bool engine = type.Assembly == typeof(Object).Assembly;
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || (!engine && ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsInitOnly)))
+                    if (field.IsDefined(typeof(NonSerializedAttribute)) || (!engine && ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.IsInitOnly)))
                     {
                         continue;
                     }
@@ -221,6 +221,9 @@ namespace UnityEngine
             components.Add(component);
             return component;
         }
+
+        // The first active object of that name.
+        public static GameObject Find(string name) => Frames.objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
