@@ -71,7 +71,7 @@ namespace ShrinkTotem.Tests
             // Ties go to the own type.
             Assert.Equal(0, PickAgent(own, 0.9, new[] { A(12, 1.0, 2.0), own }));
             // Factor 1 or a non-walking own keeps the own type.
-            Assert.Equal(0, PickAgent(own, 1.0, list));
+            Assert.Equal(0, PickAgent(own, 1.0, new[] { A(10, 3.0, 5.0) }));
             Assert.Equal(0, PickAgent(new Agent(0, 1, 2, false), 0.5, list));
         }
 
