@@ -354,6 +354,7 @@ namespace ShrinkTotem.Tests
             Totem totem = Build(Vector3.zero);
             Spawn("Boar", new Vector3(20f, 0f, 0f));
             ZDO zdo = totem.GetComponent<ZNetView>().GetZDO();
+            Assert.Equal("Shrinking totem" + Use + "Sizes of tamed creatures (1 in the zone: a circle of 32 m (settings))", Hover(totem));
             Module.Radius.Value = 16;
             Assert.Equal("Shrinking totem" + Use + "Sizes of tamed creatures (0 in the zone: a circle of 16 m (settings))", Hover(totem));
             Assert.Equal(16f, totem.marker.GetComponent<CircleProjector>().m_radius);
