@@ -18,7 +18,6 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        DontSave = 52,
         HideAndDontSave = 61
     }
 
@@ -82,8 +81,6 @@ namespace UnityEngine
         {
             destroyed = true;
         }
-
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false, default, default);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false, default, default);
 
@@ -410,8 +407,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => on && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -495,7 +490,6 @@ namespace UnityEngine
         public Vector2 anchoredPosition { get; set; }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
-        public Vector2 sizeDelta { get; set; }
     }
 
     public static class Time

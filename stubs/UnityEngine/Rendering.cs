@@ -121,7 +121,6 @@ namespace UnityEngine
         public int height { get; }
 
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
 
         public void Apply()
         {
@@ -164,10 +163,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        E = 101
+        Escape = 27
     }
 
     public enum TextAnchor
