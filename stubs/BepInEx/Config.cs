@@ -13,10 +13,7 @@ namespace BepInEx.Configuration
     {
         protected AcceptableValueBase(Type valueType)
         {
-            ValueType = valueType;
         }
-
-        public Type ValueType { get; }
 
         public abstract bool IsValid(object value);
     }
@@ -66,8 +63,6 @@ namespace BepInEx.Configuration
         // Must stay a get-only auto-property: the plugin writes its backing field.
         public ConfigDescription Description { get; }
 
-        public abstract object BoxedValue { get; set; }
-
         public event EventHandler SettingChanged;
 
         protected void OnSettingChanged() => SettingChanged?.Invoke(this, EventArgs.Empty);
@@ -101,12 +96,6 @@ namespace BepInEx.Configuration
                 ConfigFile.Save();
                 OnSettingChanged();
             }
-        }
-
-        public override object BoxedValue
-        {
-            get => value;
-            set => Value = (T)value;
         }
 
         // Numbers in the invariant culture; floats read back equal.

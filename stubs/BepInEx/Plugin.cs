@@ -32,18 +32,15 @@ namespace BepInEx
     {
         public enum DependencyFlags
         {
-            HardDependency = 1,
             SoftDependency = 2
         }
 
         public BepInDependency(string guid, DependencyFlags flags)
         {
             DependencyGUID = guid;
-            Flags = flags;
         }
 
         public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
     }
 
     // The base of every plugin: a behaviour with its own config file and log source.

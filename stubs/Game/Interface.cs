@@ -11,13 +11,11 @@ using UnityEngine.UI;
 public interface Hoverable
 {
     string GetHoverText();
-    string GetHoverName();
 }
 
 public interface Interactable
 {
     bool Interact(Humanoid user, bool hold, bool alt);
-    bool UseItem(Humanoid user, ItemDrop.ItemData item);
 }
 
 public sealed class Localization
@@ -179,7 +177,6 @@ public sealed class MessageHud : MonoBehaviour
 
 public sealed class UITooltip : MonoBehaviour
 {
-    public string m_text = "";
 }
 
 // The inventory window's parts, in the game's font and colours.
@@ -235,7 +232,7 @@ public sealed class InventoryGui : MonoBehaviour
         var go = Part(transform, name).gameObject;
         var button = go.AddComponent<Button>();
         button.image = go.AddComponent<Image>();
-        go.AddComponent<UITooltip>().m_text = caption;
+        go.AddComponent<UITooltip>();
         Text(go.transform, caption, Color.white);
         return button;
     }

@@ -44,10 +44,7 @@ namespace UnityEngine
     {
         internal GUILayoutOption(float width)
         {
-            this.width = width;
         }
-
-        internal float width { get; }
     }
 
     public static class GUILayout

@@ -123,7 +123,6 @@ namespace UnityEngine
         {
             var copy = new GameObject(source.name, source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             copy.active = source.activeSelf;
-            copy.layer = source.layer;
             copy.transform.Attach(parent);
             map[source] = copy;
             map[source.transform] = copy.transform;
@@ -188,11 +187,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true;
         internal bool dying;
-        public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         // With typeof(RectTransform) among the types, the transform is a RectTransform.
         public GameObject(string name, params Type[] types)
@@ -208,7 +202,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -424,11 +417,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent
-        {
-            get => up;
-            set => SetParent(value, true);
-        }
+        public Transform parent => up;
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -457,8 +446,6 @@ namespace UnityEngine
                 localPosition = new Vector3(local.x / scale.x, local.y / scale.y, local.z / scale.z);
             }
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {

@@ -108,19 +108,13 @@ namespace UnityEngine
 
     public sealed class Texture2D : Object
     {
-        private Color32[] pixels;
-
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
-            pixels = new Color32[width * height];
         }
 
-        public int width { get; }
-        public int height { get; }
-
-        public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
+        public void SetPixels32(Color32[] colors)
+        {
+        }
 
         public void Apply()
         {
@@ -129,13 +123,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite();
     }
 
     public static class Screen

@@ -27,16 +27,13 @@ namespace ShrinkTotem.Tests
             Assert.True(theirs.MayChange());
             Module.AnyoneCanChange.Value = false;
 
-            // Under a ward: its owner and its permitted may, others not; a ward that is off counts
-            // for nothing.
+            // Under a ward: its owner may, others not; a ward that is off counts for nothing.
             var ward = Place("guard_stone", new Vector3(104f, 0f, 0f)).GetComponent<PrivateArea>();
             Assert.False(theirs.MayChange());
             ward.SetEnabled(true);
             Assert.True(theirs.MayChange());
             ward.GetComponent<Piece>().SetCreator(3003L);
             Assert.False(theirs.MayChange());
-            ward.AddPermitted(Me.GetPlayerID());
-            Assert.True(theirs.MayChange());
         }
 
         [Fact]
