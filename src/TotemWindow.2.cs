@@ -201,8 +201,10 @@ internal static class TotemWindow
       rows.Add(new() { Kind = KindOf(creature), KindKey = Utils.GetPrefabName(creature.gameObject), Name = OwnName(creature), User = uid.UserID, Id = uid.ID, Factor = Value(creature), Tag = creature });
     }
 
-    // Tag carries each creature back out of ShrinkMath's ordering.
-    list = [.. ShrinkMath.Ordered(rows).Select(row => (Character)row.Tag!)];
+    // Tag carries each creature back out of ShrinkMath's ordering. Filled in place: the "all at
+    // once" row holds this same list between rebuilds.
+    list.Clear();
+    list.AddRange(ShrinkMath.Ordered(rows).Select(row => (Character)row.Tag!));
     // Both views come from the same rows: one list per group when showing by kinds, otherwise one
     // single-creature list each.
     lines = ByKind ? [.. ShrinkMath.Groups(rows).Select(group => group.Rows.Select(row => (Character)row.Tag!).ToList())] : [.. list.Select(c => new List<Character> { c })];

@@ -209,6 +209,13 @@ namespace ShrinkTotem.Tests
             Assert.Equal(new[] { "Boar | ×0.5 | - | +", "Boar | ×0.7 | - | +", "Boar | ×1.0 | - | +" }, rows.Take(3));
             Assert.Equal("All at once | ×0.5–1.0 | - | + | ×1", rows[10]);
             Assert.Contains("1/2", Texts(Panel));
+            // A creature that enters or leaves off the shown page counts in "All at once" at the next refresh.
+            Character wolf = Spawn("Wolf", new Vector3(0f, 0f, -6f), size: 1.5f);
+            Frames.Run(0.5f);
+            Assert.Equal("All at once | ×0.5–1.5 | - | + | ×1", Rows()[10]);
+            wolf.transform.position = new Vector3(60f, 0f, 0f);
+            Frames.Run(0.5f);
+            Assert.Equal("All at once | ×0.5–1.0 | - | + | ×1", Rows()[10]);
             Click(">");
             Assert.Equal(new[] { "Boar | ×1.0 | - | +", "Grey (Wolf) | ×1.0 | - | +", "All at once | ×0.5–1.0 | - | + | ×1" }, Rows());
             Assert.Contains("2/2", Texts(Panel));
