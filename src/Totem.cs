@@ -2,613 +2,653 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
 namespace ShrinkTotem
 {
-    [BepInPlugin(Guid, "ShrinkTotem", Version)]
-    [BepInDependency("welvotra.leash", BepInDependency.DependencyFlags.SoftDependency)]
-    public sealed class Plugin : BaseUnityPlugin
+    public sealed class Totem : MonoBehaviour, Hoverable, Interactable
     {
-        public const string Guid = "welvotra.shrinktotem";
-        public const string Version = "0.2.3";
+        public const string PrefabName = "welvotra_shrink_totem";
+        public const string NameToken = "$piece_welvotra_shrinktotem";
 
+        static GameObject prefab;
+        public GameObject marker;
+        public GameObject glow;
+        public Renderer model;
+        public float hoverOffset;
         /// <summary>
-        /// The check for another running copy comes before Init and PatchAll. If two copies ran,
-        /// the settings would be bound twice and every patch would be applied twice.
+        /// Only real totems are listed. Each one removes itself in OnDestroy.
         /// </summary>
-        private void Awake()
-        {
-            var twin = OtherCopy();
-            if (twin != null)
-            {
-                Logger.LogInfo("the shrinking totem already runs inside " + twin + ": this copy stays off");
-                return;
-            }
-            Module.Init(Config, Logger);
-            new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
-        }
+        internal static readonly List<Totem> All = new List<Totem>();
+        static readonly Color Green = new Color(0.35f, 1f, 0.5f);
 
-        // Another copy of the mod whose Module has already set "Initialized".
-        // null: this is the only copy.
-        private static string OtherCopy()
-        {
-            // The search goes by the type name, so a copy built into any other assembly is found.
-            // This assembly is skipped, because its own Module has not been initialized yet.
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Plugin).Assembly))
-            {
-                // An assembly whose types or fields cannot be read is passed over, and the search
-                // goes on.
-                try
-                {
-                    var mod = asm.GetType("ShrinkTotem.Module", false);
-                    if (mod == null)
-                    {
-                        continue;
-                    }
-                    // The flag is a static field in another assembly, so it is read by reflection
-                    // with no instance.
-                    object flag = AccessTools.Field(mod, "Initialized")?.GetValue(null);
-                    // Only a copy that finished Init counts. A copy that stays off never sets the
-                    // flag, so the first copy to run Init is the one that works.
-                    if (flag is bool && (bool)flag)
-                    {
-                        return asm.GetName().Name;
-                    }
-                }
-                catch
-                {
-                }
-            }
-            return null;
-        }
-    }
+        // ZDO keys of the totem's own zone.
+        public static readonly int KShape = "welvotra_shrink_zone".GetStableHashCode();
+        public static readonly int KRadius = "welvotra_shrink_zone_r".GetStableHashCode();
+        public static readonly int KCornerA = "welvotra_shrink_zone_a".GetStableHashCode();
+        public static readonly int KCornerB = "welvotra_shrink_zone_b".GetStableHashCode();
+        public static readonly int KHasA = "welvotra_shrink_zone_has_a".GetStableHashCode();
+        public static readonly int KHasB = "welvotra_shrink_zone_has_b".GetStableHashCode();
 
-    public static class Module
-    {
-        public const string Version = "0.2.3";
-        public const string Section = "ShrinkTotem";
-        public static bool Initialized;
-
-        internal static ConfigEntry<bool> Enabled;
-        internal static ConfigEntry<bool> AnyoneCanChange;
-        internal static ConfigEntry<bool> PathBySize;
-        internal static ConfigEntry<bool> ByKind;
-        internal static ConfigEntry<bool> DebugLog;
-        internal static ConfigEntry<int> Radius;
-        internal static ConfigEntry<int> MaxZone;
-        internal static ConfigEntry<float> Step;
-        internal static ConfigEntry<float> Min;
-        internal static ConfigEntry<float> Max;
-        internal static ConfigEntry<string> Ingredients;
-        internal static ConfigEntry<string> Station;
-        internal static ConfigEntry<string> MarkIngredients;
-
-        private static readonly int[] Radii = { 8, 10, 12, 16, 20, 24, 32, 40, 48, 64 };
-        private static readonly float[] Steps = { 0.05f, 0.1f, 0.2f, 0.25f };
-        private static readonly float[] Mins = { 0.2f, 0.25f, 0.3f, 0.4f, 0.5f, 0.6f, 0.7f, 0.8f, 0.9f, 1.0f };
-        private static readonly float[] Maxes = { 1f, 1.1f, 1.2f, 1.25f, 1.3f, 1.5f, 1.75f, 2f };
-
-        private static ManualLogSource log;
-        private static Func<bool> hostAllows;
-
-        // Each entry, as given in Bind: its text by language.
-        private static readonly Dictionary<ConfigEntryBase, (string ru, string en)> texts =
-            new Dictionary<ConfigEntryBase, (string ru, string en)>();
-        private static string described;
-
-        // The entry's description has no setter: its backing field is written.
-        private static readonly AccessTools.FieldRef<ConfigEntryBase, ConfigDescription> Description =
-            AccessTools.FieldRefAccess<ConfigEntryBase, ConfigDescription>("<Description>k__BackingField");
-
+        ZNetView nview;
+        Piece piece;
+        CircleProjector projector;
+        Material tinted;
         /// <summary>
-        /// Runs once per assembly. When a host switch is given, it can turn the totem off through
-        /// Active.
+        /// The sentinel makes the first read of Zone load from the ZDO. RadiusChanged puts it back
+        /// so the next read rebuilds the zone against the new settings radius.
         /// </summary>
-        public static void Init(ConfigFile config, ManualLogSource logger, Func<bool> hostSwitch = null)
-        {
-            // A later call keeps the first config, logger and host switch.
-            if (Initialized)
-            {
-                return;
-            }
-            log = logger;
-            hostAllows = hostSwitch;
+        uint zoneRevision = uint.MaxValue;
+        bool real;
+        float showUntil;
+        // The current zone: the settings' circle, a marked circle or a rectangle.
+        ShrinkMath.Zone zone;
+        // The ward's area marker is a CircleProjector; a rectangle gets a
+        // projector of its own with the same look, turned with the totem.
+        RectProjector rect;
 
-            Enabled = Bind(config, "Enabled", true,
-                "Тотем уменьшает ручных зверей в своём радиусе. Выключено — все звери своего размера (тотемы стоят, размеры в них запомнены).",
-                "The totem shrinks tamed creatures within its radius. Off: every creature has its own size (the totems stay, the sizes set in them are kept).");
-            Radius = Bind(config, "Radius", 32,
-                "Радиус тотема без своей зоны, м (у оберега 32). Своя зона задаётся метками: «радиус» — круг, «угол 1» и «угол 2» — прямоугольник.",
-                "The radius of a totem without its own zone, m (a ward has 32). Its own zone is set by " +
-                "marks: radius - a circle, corner 1 and corner 2 - a rectangle.",
-                new AcceptableValueList<int>(Radii));
-            MaxZone = Bind(config, "MaxZone", 64,
-                "Своя зона тотема (по меткам) не дальше этого от тотема, м.",
-                "A totem's own zone (by marks) reaches no farther than this from it, m.",
-                new AcceptableValueList<int>(new[] { 16, 24, 32, 48, 64, 96 }));
-            MarkIngredients = Bind(config, "MarkIngredients", "Wood:2",
-                "Из чего строится метка зоны (угол 1, угол 2, радиус): «Предмет:количество» через запятую.",
-                "What a zone mark (corner 1, corner 2, radius) is built from: \"Item:amount\" separated by commas.");
-            Step = Bind(config, "Step", 0.1f,
-                "На сколько меняют размер кнопки − и +.",
-                "How much the − and + buttons change the size.",
-                new AcceptableValueList<float>(Steps));
-            Min = Bind(config, "Min", 0.3f,
-                "Самый маленький размер (доля родного).",
-                "The smallest size (part of the creature's own).",
-                new AcceptableValueList<float>(Mins));
-            Max = Bind(config, "Max", 1.5f,
-                "Самый большой размер (доля родного).",
-                "The largest size (part of the creature's own).",
-                new AcceptableValueList<float>(Maxes));
-            AnyoneCanChange = Bind(config, "AnyoneCanChange", false,
-                "Размеры у тотема меняет любой игрок. Выключено — только поставивший тотем и те, кому можно у оберега, под которым стоит тотем (владелец и разрешённые).",
-                "Anyone may change the sizes at a totem. Off: only who built it and the ones a ward " +
-                "over the totem lets in (its owner and the permitted).");
-            PathBySize = Bind(config, "PathBySize", true,
-                "Поиск пути по размеру: уменьшенный зверь ищет путь как меньший зверь игры (проходит в узкие ворота загона), увеличенный — как больший. Выключено — всегда как свой вид (так игра делает при своём «размере врагов»).",
-                "Paths by size: a shrunk creature finds its way like a smaller creature of the game " +
-                "(through a narrow pen gate), a grown one like a larger one. Off: always like its own " +
-                "kind (as the game does with its own enemy size setting).");
-            Ingredients = Bind(config, "Ingredients", "Stone:10,Wood:5,Resin:5,GreydwarfEye:3",
-                "Из чего строится тотем: «Предмет:количество» через запятую (имена префабов игры).",
-                "What the totem is built from: \"Item:amount\" separated by commas (the game's prefab names).");
-            Station = Bind(config, "Station", "piece_workbench",
-                "Какая станция нужна рядом (имя префаба; пусто — без станции).",
-                "The station needed near (prefab name; empty: none).");
-            ByKind = Bind(config, "ListByKind", false,
-                "Окно тотема: список по видам (строка на вид: сколько, размер, − / + для всех этого вида). Выключено — каждое существо отдельно. Меняется и кнопкой в окне; у каждого игрока своё.",
-                "The totem window: a list by kinds (a row per kind: how many, the size, − / + for all of that kind). " +
-                "Off: each creature on its own. Also switched by the window's button; each player has their own.");
-            DebugLog = Bind(config, "DebugLog", false,
-                "Подробности в журнал.",
-                "Details in the log.");
-            // A changed requirement rebuilds the hammer's pieces.
-            Ingredients.SettingChanged += (o, e) => Totem.AddToHammer(ObjectDB.instance);
-            Station.SettingChanged += (o, e) => Totem.AddToHammer(ObjectDB.instance);
-            MarkIngredients.SettingChanged += (o, e) => Totem.AddToHammer(ObjectDB.instance);
-            MaxZone.SettingChanged += (o, e) => Totem.RadiusChanged();
-            Radius.SettingChanged += (o, e) => Totem.RadiusChanged();
-
-            // Set before Describe, which does nothing while Initialized is false.
-            Initialized = true;
-            // The language may be null here while Localization is not made yet. Describe then
-            // falls back to the player's saved preference.
-            Describe(Localization.instance?.GetSelectedLanguage());
-            try
-            {
-                var localization = Localization.instance;
-                if (localization != null)
-                {
-                    // A failure here is only logged, so the runner below is still created.
-                    Totem.Words(localization, localization.GetSelectedLanguage() == "Russian");
-                }
-            }
-            catch (Exception e)
-            {
-                Warn("words: " + e.Message);
-            }
-
-            var runner = new GameObject(Section);
-            // Kept across scene loads, so the window keeps ticking in every scene.
-            UnityEngine.Object.DontDestroyOnLoad(runner);
-            runner.AddComponent<Runner>();
-
-            Log("shrinking totem " + Version);
-        }
-
-        private static ConfigEntry<T> Bind<T>(ConfigFile config, string key, T value, string ru, string en,
-                                              AcceptableValueBase accept = null)
-        {
-            // Every description is first made in Russian. Describe swaps in the player's language
-            // afterwards.
-            var entry = config.Bind(Section, key, value, new ConfigDescription(ru, accept));
-            // Keyed by the entry itself. Binding the same key again overwrites the pair instead of
-            // adding one.
-            texts[entry] = (ru, en);
-            return entry;
-        }
-
-        // The texts of the settings are written in Russian; switched to the player's language.
-        internal static void Describe(string language)
-        {
-            if (!Initialized)
-            {
-                return;
-            }
-            if (string.IsNullOrEmpty(language))
-            {
-                // "English" is used when no language has been saved.
-                language = PlayerPrefs.GetString("language", "English");
-            }
-            // Repeating the same language rewrites nothing. Since described starts as null, the
-            // first call always writes.
-            if (language == described)
-            {
-                return;
-            }
-            // Recorded before the loop, so a rewrite that fails is not tried again for the same
-            // language.
-            described = language;
-            bool ru = language == "Russian";
-            foreach (var pair in texts)
-            {
-                var old = pair.Key.Description;
-                string text = ru ? pair.Value.ru : pair.Value.en;
-                // Entries without a description, and texts that already match, are left as they
-                // are.
-                if (old == null || old.Description == text)
-                {
-                    continue;
-                }
-                try
-                {
-                    // The acceptable values and tags are carried over. Null tags become an empty
-                    // array.
-                    Description(pair.Key) = new ConfigDescription(text, old.AcceptableValues, old.Tags ?? new object[0]);
-                }
-                catch (Exception e)
-                {
-                    Warn("setting text: " + e.Message);
-                    return;
-                }
-            }
-        }
-
-        // The game's language: the addon is Russian and English.
-        internal static bool Russian => Localization.instance != null && Localization.instance.GetSelectedLanguage() == "Russian";
-        internal static string T(string ru, string en) => Russian ? ru : en;
-
+        internal Vector3 Center => transform.position;
         /// <summary>
-        /// The host switch is asked only when one was given to Init.
+        /// The radius is 32 m until the setting is bound.
         /// </summary>
-        internal static bool Active => Initialized && Enabled.Value &&
-                                       (hostAllows == null || SafeHost());
-        private static bool SafeHost()
+        internal static float Radius => Module.Radius != null ? Module.Radius.Value : 32f;
+
+        void Awake()
         {
-            try
-            {
-                return hostAllows();
-            }
-            catch
-            {
-                // A host switch that throws counts as allowing.
-                return true;
-            }
-        }
-
-        internal static void Log(string text) => log?.LogInfo(text);
-        internal static void Warn(string text) => log?.LogWarning(text);
-
-        internal static void Debug(string text)
-        {
-            // DebugLog is null before Init, so nothing is logged then.
-            if (DebugLog != null && DebugLog.Value)
-            {
-                log?.LogInfo(text);
-            }
-        }
-
-        // Drives the totem window every frame; a failing window is closed.
-        private sealed class Runner : MonoBehaviour
-        {
-            /// <summary>
-            /// A window that throws is closed, so the same error does not repeat every frame.
-            /// </summary>
-            private void Update()
-            {
-                try
-                {
-                    TotemWindow.Tick();
-                }
-                catch (Exception e)
-                {
-                    Module.Warn("window: " + e.Message);
-                    TotemWindow.Close();
-                }
-            }
-
-            private void OnGUI()
-            {
-                try
-                {
-                    TotemWindow.Fallback();
-                }
-                catch (Exception e)
-                {
-                    Module.Warn("window: " + e.Message);
-                    TotemWindow.Close();
-                }
-            }
-        }
-    }
-
-    // The zone marks: three wood pillars, red, blue and green.
-    public sealed class Mark : MonoBehaviour, Hoverable, Interactable
-    {
-        internal static void Clear()
-        {
-            Picked = null;
-        }
-        /// <summary>
-        /// Each value indexes Names, Tokens, Tints and prefabs, so the order here must match those
-        /// arrays.
-        /// </summary>
-        public enum Kind : int { Corner1, Corner2, Radius }
-
-        public Kind kind;
-
-        internal static Kind? Picked;
-        internal static Vector3 PickedAt;
-        internal static float PickedUntil;
-        /// <summary>
-        /// Seconds a pick stays usable.
-        /// </summary>
-        private const float Wait = 120f;
-
-        private static readonly string[] Names = { "welvotra_shrink_mark_corner1", "welvotra_shrink_mark_corner2", "welvotra_shrink_mark_radius" };
-        private static readonly string[] Tokens = { "$piece_welvotra_shrinkmark_c1", "$piece_welvotra_shrinkmark_c2", "$piece_welvotra_shrinkmark_r" };
-        private static readonly Color[] Tints = { new Color(1f, 0.45f, 0.35f), new Color(0.45f, 0.6f, 1f), new Color(0.45f, 1f, 0.55f) };
-        private static readonly GameObject[] prefabs = new GameObject[3];
-        private ZNetView nview;
-        private Material tinted;
-
-        private void Awake()
-        {
-            // Instances see the right kind, because Instantiate copies the public field. The
-            // prefab's own Awake does not run, since its holder is inactive.
             nview = GetComponent<ZNetView>();
-            // The pillar's wood, in the mark's colour.
-            try
+            piece = GetComponent<Piece>();
+            // Only a copy with a valid ZNetView counts as real. Any other copy keeps its area
+            // marker on, has no glow, is left out of All and ignores interaction.
+            real = nview != null && nview.IsValid();
+            projector = marker != null ? marker.GetComponent<CircleProjector>() : null;
+            if (projector != null)
             {
-                var mine = GetComponentInChildren<MeshRenderer>();
-                if (mine != null && mine.sharedMaterial != null && mine.sharedMaterial.HasProperty("_Color"))
-                {
-                    // A copy of the material, so the other pillars sharing it keep their own
-                    // colour. The copy is destroyed in OnDestroy.
-                    tinted = new Material(mine.sharedMaterial);
-                    // For example, white (1, 1, 1) times the red tint gives (1, 0.45, 0.35).
-                    tinted.color = mine.sharedMaterial.color * Tints[(int)kind];
-                    mine.sharedMaterial = tinted;
-                }
+                projector.m_radius = Radius;
             }
-            catch (Exception e)
+            if (marker != null)
             {
-                Module.Debug("mark tint: " + e.Message);
+                marker.SetActive(!real);
             }
+            if (glow != null)
+            {
+                glow.SetActive(real);
+            }
+            if (real)
+            {
+                All.Add(this);
+            }
+            Tint();
         }
 
-        private void OnDestroy()
+        void OnDestroy()
         {
+            All.Remove(this);
+            // The window opened for this totem closes with it.
+            if (TotemWindow.Of == this)
+            {
+                TotemWindow.Close();
+            }
+            // Only the material made for this totem is destroyed.
             if (tinted != null)
             {
-                Destroy(tinted);
+                UnityEngine.Object.Destroy(tinted);
             }
         }
 
-        /// <summary>
-        /// Picked stays set after the time runs out, until Clear; this only reports whether it is
-        /// still fresh.
-        /// </summary>
-        internal static bool Waiting => Picked.HasValue && Time.time < PickedUntil;
-        internal static string KindName(Kind k) => Localization.instance.Localize(Tokens[(int)k]);
-
-        public string GetHoverText()
+        void Update()
         {
-            if (nview == null || !nview.IsValid())
+            if (!real)
             {
-                return "";
+                return;
             }
-            string text = KindName(kind) + "\n[<color=yellow><b>$KEY_Use</b></color>] " +
-                          Module.T("выбрать, затем нажать E на тотеме", "pick, then press E on the totem");
-            return Localization.instance.Localize(text);
+            // This local shadows the rect field. this.rect below is the projector.
+            bool rect = Zone.Shape == ShrinkMath.Shape.Rect;
+            // The zone shows for a moment after hovering and while this
+            // totem's window is open.
+            bool show = Time.time < showUntil || TotemWindow.Of == this;
+            // SetActive is called only on a change, not every frame.
+            if (marker != null && marker.activeSelf != (show && !rect))
+            {
+                marker.SetActive(show && !rect);
+            }
+            if (this.rect != null && this.rect.gameObject.activeSelf != (show && rect))
+            {
+                this.rect.gameObject.SetActive(show && rect);
+            }
         }
 
-        public string GetHoverName() => KindName(kind);
-        public float GetHoverOffset() => 0f;
-
-        public bool Interact(Humanoid user, bool hold, bool alt)
+        internal static void RadiusChanged()
         {
-            // Only a plain press by the local player picks a mark.
-            if (hold || user != Player.m_localPlayer || nview == null || !nview.IsValid())
+            // A destroyed totem compares equal to null in Unity and is skipped.
+            foreach (Totem totem in All)
+            {
+                if (totem != null)
+                {
+                    totem.zoneRevision = uint.MaxValue;
+                }
+            }
+        }
+
+        // The beacon's light made green — its own material, so the game's own
+        // pieces stay as they are.
+        void Tint()
+        {
+            try
+            {
+                // Only a material with an emission colour is copied and tinted.
+                if (model != null && model.sharedMaterial != null && model.sharedMaterial.HasProperty("_EmissionColor"))
+                {
+                    tinted = new Material(model.sharedMaterial);
+                    tinted.SetColor("_EmissionColor", Green * 1.6f);
+                    tinted.EnableKeyword("_EMISSION");
+                    Material[] materials = model.sharedMaterials;
+                    for (int i = 0; i < materials.Length; i++)
+                    {
+                        // Every slot that shares the main material gets the tinted copy.
+                        if (materials[i] == model.sharedMaterial)
+                        {
+                            materials[i] = tinted;
+                        }
+                    }
+                    model.sharedMaterials = materials;
+                }
+                if (glow != null)
+                {
+                    foreach (Light light in glow.GetComponentsInChildren<Light>(true))
+                    {
+                        light.color = Green;
+                    }
+                    foreach (ParticleSystem particles in glow.GetComponentsInChildren<ParticleSystem>(true))
+                    {
+                        ParticleSystem.MainModule main = particles.main;
+                        main.startColor = new ParticleSystem.MinMaxGradient(Green);
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Module.Debug("totem tint: " + exception.Message);
+            }
+        }
+
+        // The zone as stored on the totem's ZDO, read again only when its data
+        // revision changes.
+        internal ShrinkMath.Zone Zone
+        {
+            get
+            {
+                if (!real || nview == null || !nview.IsValid())
+                {
+                    return zone;
+                }
+                ZDO z = nview.GetZDO();
+                // Any Set on the ZDO raises DataRevision. A mark, a reset or another client's
+                // write is picked up here, and unchanged data is never parsed again.
+                if (z.DataRevision == zoneRevision)
+                {
+                    return zone;
+                }
+                zoneRevision = z.DataRevision;
+                // Clamped to the known shapes.
+                ShrinkMath.Shape shape = (ShrinkMath.Shape)Mathf.Clamp(z.GetInt(KShape, 0), 0, 2);
+                if (shape == ShrinkMath.Shape.Circle)
+                {
+                    // A circle with no stored radius falls back to the settings radius.
+                    zone = new ShrinkMath.Zone { Shape = shape, Radius = z.GetFloat(KRadius, Radius) };
+                }
+                else if (shape == ShrinkMath.Shape.Rect)
+                {
+                    Vector3 a = z.GetVec3(KCornerA, Vector3.zero);
+                    Vector3 b = z.GetVec3(KCornerB, Vector3.zero);
+                    // The corners are clamped with the current MaxZone on every read, not with the
+                    // value used when they were marked.
+                    zone = ShrinkMath.RectBetween(a.x, a.z, b.x, b.z, Module.MaxZone.Value);
+                }
+                else
+                {
+                    zone = new ShrinkMath.Zone { Shape = ShrinkMath.Shape.Default };
+                }
+                // The projectors are refreshed only when the zone is read again, so a changed zone
+                // shows at the next Zone access.
+                ShowZone();
+                return zone;
+            }
+        }
+
+        // How far the zone reaches from the totem.
+        internal float Reach => (float)Zone.Reach(Radius);
+
+        Vector3 Local(Vector3 world)
+        {
+            // The offset is turned back by the totem's rotation, so a rectangle turns with the
+            // piece. A circle is unaffected by the turn.
+            return Quaternion.Inverse(transform.rotation) * (world - Center);
+        }
+        // A point inside the zone, measured in the totem's own turned frame.
+        internal bool Contains(Vector3 point)
+        {
+            Vector3 l = Local(point);
+            return Zone.Contains(l.x, l.y, l.z, Radius);
+        }
+
+        void ShowZone()
+        {
+            if (marker == null)
+            {
+                return;
+            }
+            bool rect = zone.Shape == ShrinkMath.Shape.Rect;
+            if (projector != null)
+            {
+                // The ward projector shows a marked circle's radius, and the settings radius
+                // otherwise. It stays hidden for a rectangle.
+                projector.m_radius = zone.Shape == ShrinkMath.Shape.Circle ? (float)zone.Radius : Radius;
+            }
+            if (rect && this.rect == null && projector != null && projector.m_prefab != null)
+            {
+                // The child starts inactive, so the RectProjector's Awake waits until prefab and
+                // mask are assigned below. Without the ward's projector prefab no rectangle
+                // outline is ever made.
+                GameObject child = new GameObject("rect");
+                child.SetActive(false);
+                child.transform.SetParent(transform, false);
+                this.rect = child.AddComponent<RectProjector>();
+                this.rect.prefab = projector.m_prefab;
+                this.rect.mask = projector.m_mask;
+            }
+            if (this.rect != null)
+            {
+                this.rect.zone = zone;
+                this.rect.turn = transform.rotation;
+            }
+        }
+
+        // A picked mark sets this totem's zone: a radius mark makes a circle,
+        // two corner marks make a rectangle.
+        bool UseMark()
+        {
+            if (!Mark.Waiting)
             {
                 return false;
             }
-            // One pick at a time: a new pick replaces the old one. The position is the mark's
-            // position at the moment of the press.
-            Picked = kind;
-            PickedAt = transform.position;
-            PickedUntil = Time.time + Wait;
-            Player.m_localPlayer.Message(MessageHud.MessageType.Center,
-                Module.T("Метка «" + KindName(kind) + "» выбрана — теперь нажмите E на тотеме",
-                         "Mark \"" + KindName(kind) + "\" picked - now press E on the totem"));
+            Mark.Kind kind = Mark.Picked.Value;
+            Player player = Player.m_localPlayer;
+            if (!MayChange())
+            {
+                player.Message(MessageHud.MessageType.Center, Module.T(
+                    "Зону этого тотема менять нельзя: только поставивший или разрешённые у оберега",
+                    "You may not change this totem's zone: only who built it or the ward's permitted"));
+                return true;
+            }
+            // The mark's position is taken in the totem's turned frame, as Contains measures it.
+            Vector3 spot = Local(Mark.PickedAt);
+            float max = Module.MaxZone.Value;
+            // Marks are refused beyond 1.5 × MaxZone in the ground plane. For example, with
+            // MaxZone 40 a mark 61 m away is refused.
+            if (new Vector2(spot.x, spot.z).magnitude > max * 1.5f)
+            {
+                player.Message(MessageHud.MessageType.Center, Module.T(
+                    string.Format("Метка слишком далеко от тотема (больше {0} м)", max),
+                    string.Format("The mark is too far from the totem (over {0} m)", max)));
+                return true;
+            }
+            // The ZDO is claimed first so the writes below are made as its owner.
+            if (!nview.IsOwner())
+            {
+                nview.ClaimOwnership();
+            }
+            ZDO z = nview.GetZDO();
+            string echo;
+            if (kind == Mark.Kind.Radius)
+            {
+                ShrinkMath.Zone want = ShrinkMath.CircleTo(spot.x, spot.z, max);
+                z.Set(KShape, (int)ShrinkMath.Shape.Circle);
+                z.Set(KRadius, (float)want.Radius);
+                echo = Module.T(
+                    string.Format("Зона тотема: круг радиусом {0:0.#} м", want.Radius),
+                    string.Format("Totem zone: a circle of {0:0.#} m", want.Radius));
+            }
+            else
+            {
+                bool first = kind == Mark.Kind.Corner1;
+                // Only x and z of a corner are kept. Height plays no part in a rectangle.
+                z.Set(first ? KCornerA : KCornerB, new Vector3(spot.x, 0f, spot.z));
+                z.Set(first ? KHasA : KHasB, true);
+                // The rectangle is built only when both corner flags are set. After one corner the
+                // previous shape stays in force.
+                if (z.GetBool(first ? KHasB : KHasA, false))
+                {
+                    Vector3 a = z.GetVec3(KCornerA, Vector3.zero);
+                    Vector3 b = z.GetVec3(KCornerB, Vector3.zero);
+                    ShrinkMath.Zone want = ShrinkMath.RectBetween(a.x, a.z, b.x, b.z, max);
+                    z.Set(KShape, (int)ShrinkMath.Shape.Rect);
+                    echo = Module.T(
+                        string.Format("Зона тотема: прямоугольник {0:0.#} × {1:0.#} м", want.Width, want.Length),
+                        string.Format("Totem zone: a rectangle {0:0.#} × {1:0.#} m", want.Width, want.Length));
+                }
+                else
+                {
+                    echo = Module.T(
+                        string.Format("Угол {0} запомнен — теперь метка «угол {1}» и снова E на тотеме", first ? 1 : 2, first ? 2 : 1),
+                        string.Format("Corner {0} kept - now the corner {1} mark and E on the totem again", first ? 1 : 2, first ? 2 : 1));
+                }
+            }
+            // The mark is used up, so the next E on the totem opens the window.
+            Mark.Clear();
+            // The new zone shows for 4 s.
+            showUntil = Time.time + 4f;
+            player.Message(MessageHud.MessageType.Center, echo + Module.T(". Метку можно убрать.", ". The mark may be taken down."));
             return true;
         }
 
-        public bool UseItem(Humanoid user, ItemDrop.ItemData item) => false;
-
-        internal static void Register(ZNetScene scene)
+        // The dialog's reset — only by who may change the zone at all.
+        internal void ResetZone()
         {
-            // The prefabs are made once. On every later scene they are only registered again.
-            if (prefabs[0] == null)
-            {
-                var pole = scene.GetPrefab("wood_pole2") ?? scene.GetPrefab("wood_pole");
-                if (pole == null)
-                {
-                    Module.Warn("no wood_pole2: the zone marks are not made");
-                    return;
-                }
-                var holder = new GameObject("ShrinkTotemMarks");
-                // An inactive holder keeps the copies out of the world, and their components do
-                // not wake.
-                holder.SetActive(false);
-                // The prefabs survive scene loads and are added to each new ZNetScene.
-                UnityEngine.Object.DontDestroyOnLoad(holder);
-                for (int i = 0; i < 3; i++)
-                {
-                    var go = UnityEngine.Object.Instantiate(pole, holder.transform);
-                    go.name = Names[i];
-                    // Thicker and shorter than the pole it is copied from.
-                    go.transform.localScale = new Vector3(pole.transform.localScale.x * 1.4f,
-                                                          pole.transform.localScale.y * 0.6f,
-                                                          pole.transform.localScale.z * 1.4f);
-                    go.AddComponent<Mark>().kind = (Kind)i;
-                    var piece = go.GetComponent<Piece>();
-                    piece.m_name = Tokens[i];
-                    piece.m_description = Tokens[i] + "_desc";
-                    prefabs[i] = go;
-                }
-            }
-            foreach (var go in prefabs)
-            {
-                // The scene looks prefabs up by the stable hash of their name, so the three names
-                // must stay unique.
-                int hash = StringExtensionMethods.GetStableHashCode(go.name);
-                // Skipped when already present, so repeated registration adds no duplicates.
-                if (!scene.m_namedPrefabs.ContainsKey(hash))
-                {
-                    scene.m_prefabs.Add(go);
-                    scene.m_namedPrefabs.Add(hash, go);
-                }
-            }
-        }
-
-        // The marks in the hammer: their own ingredients and the given station.
-        internal static void AddToHammer(ObjectDB db, PieceTable table, CraftingStation station)
-        {
-            foreach (var go in prefabs)
-            {
-                if (go == null)
-                {
-                    continue;
-                }
-                var piece = go.GetComponent<Piece>();
-                // The requirements are rebuilt on each call, so changed settings take effect.
-                piece.m_resources = Totem.Requirements(db, Module.MarkIngredients.Value, "mark");
-                piece.m_craftingStation = station;
-                // Repeated calls add no duplicates to the table.
-                if (!table.m_pieces.Contains(go))
-                {
-                    table.m_pieces.Add(go);
-                }
-            }
-        }
-
-        // The marks' names and their shared description, in Russian or English.
-        internal static void Words(MethodInfo add, Localization localization, bool ru)
-        {
-            string[] names = ru
-                ? new[] { "Метка зоны: угол 1", "Метка зоны: угол 2", "Метка зоны: радиус" }
-                : new[] { "Zone mark: corner 1", "Zone mark: corner 2", "Zone mark: radius" };
-            string hint = ru
-                ? "Метка для зоны тотема уменьшения: нажми E на метке, затем E на тотеме. Радиус — круг через метку; угол 1 и угол 2 — прямоугольник между ними вдоль сторон тотема. После этого метку можно убрать."
-                : "A mark for the shrinking totem's zone: E on the mark, then E on the totem. Radius: a circle through the mark; corner 1 and corner 2: the rectangle between them along the totem's sides. The mark may be taken down afterwards.";
-            for (int i = 0; i < Tokens.Length; i++)
-            {
-                // The tokens are stored without their leading "$". Each kind gets its own name,
-                // and all kinds share one description.
-                add.Invoke(localization, new object[] { Tokens[i].Substring(1), names[i] });
-                add.Invoke(localization, new object[] { Tokens[i].Substring(1) + "_desc", hint });
-            }
-        }
-    }
-
-    // The zone's outline drawn on the ground: one segment per outline point, each turned along the outline.
-    public sealed class RectProjector : MonoBehaviour
-    {
-        internal ShrinkMath.Zone zone;
-        internal Quaternion turn = Quaternion.identity;
-        private readonly List<GameObject> segments = new List<GameObject>();
-        /// <summary>
-        /// Remembers the zone the segments were built for. any stays false until the first build,
-        /// because the default built could equal zone.
-        /// </summary>
-        private ShrinkMath.Zone built;
-        private bool any;
-
-        public GameObject prefab;
-        public LayerMask mask;
-
-        // The segments are hidden, not destroyed.
-        private void OnDisable()
-        {
-            // Update turns the segments back on when the projector is enabled again.
-            foreach (var one in segments)
-            {
-                if (one != null)
-                {
-                    one.SetActive(false);
-                }
-            }
-        }
-
-        // The segments are placed every frame.
-        private void Update()
-        {
-            if (prefab == null)
+            if (!real || !MayChange())
             {
                 return;
             }
-            var outline = ShrinkMath.Outline(zone, 2.5);
-            // Rebuilt when the zone or the outline's count changes.
-            if (!any || built.MinX != zone.MinX || built.MaxX != zone.MaxX || built.MinZ != zone.MinZ ||
-                built.MaxZ != zone.MaxZ || segments.Count != outline.Count)
+            if (!nview.IsOwner())
             {
-                foreach (var one in segments)
-                {
-                    if (one != null)
-                    {
-                        Destroy(one);
-                    }
-                }
-                segments.Clear();
-                foreach (var _ in outline)
-                {
-                    segments.Add(Instantiate(prefab, transform.position, Quaternion.identity, transform));
-                }
-                built = zone;
-                any = true;
+                nview.ClaimOwnership();
             }
-            var center = transform.position;
-            for (int i = 0; i < outline.Count; i++)
+            ZDO z = nview.GetZDO();
+            z.Set(KShape, (int)ShrinkMath.Shape.Default);
+            // Clearing both flags means a new rectangle needs both corners marked again. The old
+            // corner values and radius stay stored but go unused.
+            z.Set(KHasA, false);
+            z.Set(KHasB, false);
+        }
+
+        // The zone described for the player.
+        internal string ZoneText()
+        {
+            ShrinkMath.Zone zone = Zone;
+            return zone.Shape switch
             {
-                var point = outline[i];
-                // The turn counts around the totem.
-                var at = center + turn * new Vector3((float)point.Item1, 0f, (float)point.Item2);
-                // The ray finds ground up to 500 m above or below the point. With no hit, the
-                // segment stays at the totem's height.
-                if (Physics.Raycast(at + Vector3.up * 500f, Vector3.down, out var hit, 1000f, mask.value))
-                {
-                    at.y = hit.point.y;
-                }
-                var one = segments[i];
-                // Turned back on after OnDisable hid the segments.
-                if (!one.activeSelf)
-                {
-                    one.SetActive(true);
-                }
-                one.transform.position = at;
-            }
-            // Each segment is turned along the line between its neighbours.
-            for (int i = 0; i < outline.Count; i++)
+                ShrinkMath.Shape.Rect => Module.T(
+                    string.Format("прямоугольник {0:0.#} × {1:0.#} м", zone.Width, zone.Length),
+                    string.Format("a rectangle {0:0.#} × {1:0.#} m", zone.Width, zone.Length)),
+                ShrinkMath.Shape.Circle => Module.T(
+                    string.Format("круг {0:0.#} м (по метке)", zone.Radius),
+                    string.Format("a circle of {0:0.#} m (by a mark)", zone.Radius)),
+                _ => Module.T(string.Format("круг {0} м (из настроек)", Radius), string.Format("a circle of {0} m (settings)", Radius)),
+            };
+        }
+
+        internal static bool InAny(Vector3 point)
+        {
+            for (int i = 0; i < All.Count; i++)
             {
-                // The outline is closed, so the indexes wrap. With 4 points, segment 0 faces from
-                // segment 3 toward segment 1.
-                var before = segments[(i + outline.Count - 1) % outline.Count].transform.position;
-                var after = segments[(i + 1) % outline.Count].transform.position;
-                var way = after - before;
-                // When both neighbours sit at the same spot, there is no direction to face, so the
-                // old rotation is kept.
-                if (way.sqrMagnitude > 1e-6f)
+                Totem totem = All[i];
+                if (totem != null && totem.Contains(point))
                 {
-                    segments[i].transform.rotation = Quaternion.LookRotation(way.normalized, Vector3.up);
+                    return true;
                 }
             }
+            return false;
+        }
+
+        // The living tamed creatures inside the zone.
+        internal List<Character> Tamed()
+        {
+            List<Character> result = new List<Character>();
+            foreach (Character character in Character.GetAllCharacters())
+            {
+                // Players, the dead and untamed creatures never count.
+                if (character == null || character.IsPlayer() || character.IsDead() || !character.IsTamed())
+                {
+                    continue;
+                }
+                ZNetView view = character.GetComponent<ZNetView>();
+                if (view == null || !view.IsValid() || !Contains(character.transform.position))
+                {
+                    continue;
+                }
+                result.Add(character);
+            }
+            return result;
+        }
+
+        internal bool MayChange()
+        {
+            bool creator = piece != null && piece.IsCreator();
+            // Whether the totem stands in an enabled ward, and whether the
+            // local player has access there.
+            Vector3 at = Center;
+            // A ward counts only if it is enabled and the totem stands inside it. Access is
+            // checked only then.
+            bool inside = PrivateArea.m_allAreas.Any((PrivateArea area) => area != null && area.IsEnabled() && area.IsInside(at, 0f));
+            bool owner = inside && PrivateArea.CheckAccess(at, 0f, false, false);
+            return ShrinkMath.MayChange(creator, inside, owner, Module.AnyoneCanChange.Value);
+        }
+
+        public string GetHoverText()
+        {
+            if (!real)
+            {
+                return "";
+            }
+            // The game asks for hover text every frame, so the zone stays visible while hovered
+            // and 0.6 s after.
+            showUntil = Time.time + 0.6f;
+            string name = Localization.instance.Localize(NameToken);
+            if (!Module.Active)
+            {
+                return name + "\n" + Module.T("(выключен в настройках)", "(off in the settings)");
+            }
+            // $KEY_Use is replaced by the bound key when the whole string is localized below.
+            string key = "\n[<color=yellow><b>$KEY_Use</b></color>] ";
+            if (Mark.Waiting)
+            {
+                return Localization.instance.Localize(name + key + Module.T(
+                    "задать зону по метке «" + Mark.KindName(Mark.Picked.Value) + "»",
+                    "set the zone by the mark \"" + Mark.KindName(Mark.Picked.Value) + "\""));
+            }
+            int count = Tamed().Count;
+            return Localization.instance.Localize(name + key + Module.T(
+                string.Format("Размеры ручных зверей ({0} в зоне: {1})", count, ZoneText()),
+                string.Format("Sizes of tamed creatures ({0} in the zone: {1})", count, ZoneText())));
+        }
+
+        public string GetHoverName()
+        {
+            return Localization.instance.Localize(NameToken);
+        }
+
+        public float GetHoverOffset()
+        {
+            return hoverOffset;
+        }
+
+        public bool Interact(Humanoid user, bool hold, bool alt)
+        {
+            // Held presses and other players' interactions are ignored.
+            if (hold || !real || user != Player.m_localPlayer)
+            {
+                return false;
+            }
+            // A picked mark sets the zone; otherwise the window opens.
+            if (UseMark())
+            {
+                return true;
+            }
+            TotemWindow.Show(this);
+            return true;
+        }
+
+        public bool UseItem(Humanoid user, ItemDrop.ItemData item)
+        {
+            return false;
+        }
+
+        // --- prefab making: a copy of the game's ward with a Totem in place of its PrivateArea.
+
+        internal static void Register(ZNetScene scene)
+        {
+            if (scene == null)
+            {
+                return;
+            }
+            if (prefab == null)
+            {
+                GameObject ward = scene.GetPrefab("guard_stone");
+                if (ward == null)
+                {
+                    Module.Warn("no guard_stone: the totem is not made");
+                    return;
+                }
+                Make(ward);
+            }
+            int hash = prefab.name.GetStableHashCode();
+            // The check stops a second Register from adding the prefab twice. Dictionary.Add
+            // throws on a duplicate key.
+            if (!scene.m_namedPrefabs.ContainsKey(hash))
+            {
+                scene.m_prefabs.Add(prefab);
+                scene.m_namedPrefabs.Add(hash, prefab);
+            }
+            Mark.Register(scene);
+            // If the item database is already there, the piece goes to the hammer now.
+            if (ObjectDB.instance != null)
+            {
+                AddToHammer(ObjectDB.instance);
+            }
+        }
+
+        // The totem: a copy of the ward kept on an inactive holder; the ward's
+        // marker, glow, model and hover offset are handed to the Totem.
+        static void Make(GameObject ward)
+        {
+            // The holder is inactive, so the clone and its added Totem run no Awake while they sit
+            // as a prefab. DontDestroyOnLoad keeps them across scene loads, and later calls reuse
+            // the static prefab.
+            GameObject parking = new GameObject("ShrinkTotemPieces");
+            parking.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(parking);
+            prefab = UnityEngine.Object.Instantiate(ward, parking.transform);
+            prefab.name = PrefabName;
+            // Example: a ward at scale 1 gives a totem at 0.85.
+            prefab.transform.localScale = ward.transform.localScale * 0.85f;
+            Totem totem = prefab.AddComponent<Totem>();
+            PrivateArea area = prefab.GetComponent<PrivateArea>();
+            if (area != null)
+            {
+                // The ward's parts are handed over before its PrivateArea goes.
+                totem.marker = area.m_areaMarker != null ? area.m_areaMarker.gameObject : null;
+                totem.glow = area.m_enabledEffect;
+                totem.model = area.m_model;
+                totem.hoverOffset = area.m_hoverOffset;
+                // DestroyImmediate removes the PrivateArea at once, before the prefab is
+                // registered, rather than at the end of the frame.
+                UnityEngine.Object.DestroyImmediate(area);
+            }
+            Piece piece = prefab.GetComponent<Piece>();
+            piece.m_name = NameToken;
+            piece.m_description = "$piece_welvotra_shrinktotem_desc";
+            Module.Log("totem piece made from " + ward.name);
+        }
+
+        // The piece goes to the hammer with the cost and station from the settings.
+        internal static void AddToHammer(ObjectDB db)
+        {
+            if (db == null || prefab == null)
+            {
+                return;
+            }
+            PieceTable hammer = db.GetItemPrefab("Hammer")?.GetComponent<ItemDrop>()?.m_itemData.m_shared.m_buildPieces;
+            if (hammer == null)
+            {
+                return;
+            }
+            Piece piece = prefab.GetComponent<Piece>();
+            CraftingStation station = Station(db, Module.Station.Value);
+            // The cost and station are rebuilt on every call, so changed settings apply the next
+            // time this runs.
+            piece.m_resources = Requirements(db, Module.Ingredients.Value, "totem");
+            piece.m_craftingStation = station;
+            // Repeated calls do not list the piece twice.
+            if (!hammer.m_pieces.Contains(prefab))
+            {
+                hammer.m_pieces.Add(prefab);
+            }
+            Mark.AddToHammer(db, hammer, station);
+        }
+
+        // A recipe text → the piece's requirements, by item prefab name; unknown
+        // items are skipped and reported, and an empty result costs 10 Stone.
+        internal static Piece.Requirement[] Requirements(ObjectDB db, string text, string what)
+        {
+            List<string> skipped = new List<string>();
+            List<Piece.Requirement> result = new List<Piece.Requirement>();
+            foreach (KeyValuePair<string, int> item in ShrinkMath.ParseRecipe(text, skipped))
+            {
+                ItemDrop drop = db.GetItemPrefab(item.Key)?.GetComponent<ItemDrop>();
+                if (drop == null)
+                {
+                    skipped.Add(item.Key);
+                    continue;
+                }
+                // m_recover returns the items when the piece is taken down.
+                result.Add(new Piece.Requirement { m_resItem = drop, m_amount = item.Value, m_recover = true });
+            }
+            if (skipped.Count > 0)
+            {
+                Module.Warn(what + " recipe: skipped " + string.Join(", ", skipped));
+            }
+            if (result.Count == 0)
+            {
+                // If Stone is also missing, the piece gets no cost at all.
+                GameObject rock = db.GetItemPrefab("Stone");
+                if (rock != null)
+                {
+                    result.Add(new Piece.Requirement { m_resItem = rock.GetComponent<ItemDrop>(), m_amount = 10, m_recover = true });
+                }
+            }
+            return result.ToArray();
+        }
+
+        // The crafting station by prefab name; an empty name means none.
+        static CraftingStation Station(ObjectDB db, string name)
+        {
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                return null;
+            }
+            name = name.Trim();
+            // The scene is asked first. The recipes are searched for a station of that name when
+            // the scene is absent or has none.
+            CraftingStation station = ZNetScene.instance?.GetPrefab(name)?.GetComponent<CraftingStation>();
+            if (station == null)
+            {
+                station = db.m_recipes
+                    .Select(recipe => recipe == null ? null : recipe.m_craftingStation)
+                    .FirstOrDefault(s => s != null && s.name == name);
+            }
+            if (station == null)
+            {
+                Module.Warn("no crafting station " + name + ": built without one");
+            }
+            return station;
+        }
+
+        // The piece's name and description added to the localization table.
+        internal static void Words(Localization localization, bool ru)
+        {
+            // AddWord is reached by reflection. If it cannot be found, no words are added.
+            MethodInfo add = AccessTools.Method(typeof(Localization), "AddWord");
+            if (add == null)
+            {
+                return;
+            }
+            // The leading '$' is dropped because the table keys lack it:
+            // "$piece_welvotra_shrinktotem" becomes "piece_welvotra_shrinktotem".
+            add.Invoke(localization, new object[] { NameToken.Substring(1), ru ? "Тотем уменьшения" : "Shrinking totem" });
+            add.Invoke(localization, new object[] { NameToken.Substring(1) + "_desc", ru
+                ? "Ручные звери в зоне тотема становятся меньше или больше: размер каждого задаётся у тотема (E). Вышел из зоны — снова своего размера. Зона — круг из настроек или своя: метки «радиус» или «угол 1» и «угол 2» (E на метке, затем E на тотеме)."
+                : "Tamed creatures in the totem's zone get smaller or larger: set each one's size at the totem (E). Out of the zone they have their own size again. The zone: the settings' circle or its own, from the radius mark or the corner 1 and corner 2 marks (E on the mark, then E on the totem)." });
+            Mark.Words(add, localization, ru);
         }
     }
 }
