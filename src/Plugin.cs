@@ -55,7 +55,7 @@ namespace ShrinkTotem
                     object flag = AccessTools.Field(mod, "Initialized")?.GetValue(null);
                     // Only a copy that finished Init counts. A copy that stays off never sets the
                     // flag, so the first copy to run Init is the one that works.
-                    if (flag is bool && (bool)flag)
+                    if (flag is true)
                     {
                         return asm.GetName().Name;
                     }

@@ -102,19 +102,18 @@ namespace ShrinkTotem
             {
                 return;
             }
-            // This local shadows the rect field. this.rect below is the projector.
-            bool rect = Zone.Shape == ShrinkMath.Shape.Rect;
+            bool rectangle = Zone.Shape == ShrinkMath.Shape.Rect;
             // The zone shows for a moment after hovering and while this
             // totem's window is open.
             bool show = Time.time < showUntil || TotemWindow.Of == this;
             // SetActive is called only on a change, not every frame.
-            if (marker != null && marker.activeSelf != (show && !rect))
+            if (marker != null && marker.activeSelf != (show && !rectangle))
             {
-                marker.SetActive(show && !rect);
+                marker.SetActive(show && !rectangle);
             }
-            if (this.rect != null && this.rect.gameObject.activeSelf != (show && rect))
+            if (rect != null && rect.gameObject.activeSelf != (show && rectangle))
             {
-                this.rect.gameObject.SetActive(show && rect);
+                rect.gameObject.SetActive(show && rectangle);
             }
         }
 
@@ -182,25 +181,25 @@ namespace ShrinkTotem
                 {
                     return zone;
                 }
-                ZDO z = nview.GetZDO();
+                ZDO zdo = nview.GetZDO();
                 // Any Set on the ZDO raises DataRevision. A mark, a reset or another client's
                 // write is picked up here, and unchanged data is never parsed again.
-                if (z.DataRevision == zoneRevision)
+                if (zdo.DataRevision == zoneRevision)
                 {
                     return zone;
                 }
-                zoneRevision = z.DataRevision;
+                zoneRevision = zdo.DataRevision;
                 // Clamped to the known shapes.
-                ShrinkMath.Shape shape = (ShrinkMath.Shape)Mathf.Clamp(z.GetInt(KShape, 0), 0, 2);
+                ShrinkMath.Shape shape = (ShrinkMath.Shape)Mathf.Clamp(zdo.GetInt(KShape, 0), 0, 2);
                 if (shape == ShrinkMath.Shape.Circle)
                 {
                     // A circle with no stored radius falls back to the settings radius.
-                    zone = new ShrinkMath.Zone { Shape = shape, Radius = z.GetFloat(KRadius, Radius) };
+                    zone = new ShrinkMath.Zone { Shape = shape, Radius = zdo.GetFloat(KRadius, Radius) };
                 }
                 else if (shape == ShrinkMath.Shape.Rect)
                 {
-                    Vector3 a = z.GetVec3(KCornerA, Vector3.zero);
-                    Vector3 b = z.GetVec3(KCornerB, Vector3.zero);
+                    Vector3 a = zdo.GetVec3(KCornerA, Vector3.zero);
+                    Vector3 b = zdo.GetVec3(KCornerB, Vector3.zero);
                     // The corners are clamped with the current MaxZone on every read, not with the
                     // value used when they were marked.
                     zone = ShrinkMath.RectBetween(a.x, a.z, b.x, b.z, Module.MaxZone.Value);
@@ -238,14 +237,14 @@ namespace ShrinkTotem
             {
                 return;
             }
-            bool rect = zone.Shape == ShrinkMath.Shape.Rect;
+            bool rectangle = zone.Shape == ShrinkMath.Shape.Rect;
             if (projector != null)
             {
                 // The ward projector shows a marked circle's radius, and the settings radius
                 // otherwise. It stays hidden for a rectangle.
                 projector.m_radius = zone.Shape == ShrinkMath.Shape.Circle ? (float)zone.Radius : Radius;
             }
-            if (rect && this.rect == null && projector != null && projector.m_prefab != null)
+            if (rectangle && rect == null && projector != null && projector.m_prefab != null)
             {
                 // The child starts inactive, so the RectProjector's Awake waits until prefab and
                 // mask are assigned below. Without the ward's projector prefab no rectangle
@@ -253,14 +252,14 @@ namespace ShrinkTotem
                 GameObject child = new GameObject("rect");
                 child.SetActive(false);
                 child.transform.SetParent(transform, false);
-                this.rect = child.AddComponent<RectProjector>();
-                this.rect.prefab = projector.m_prefab;
-                this.rect.mask = projector.m_mask;
+                rect = child.AddComponent<RectProjector>();
+                rect.prefab = projector.m_prefab;
+                rect.mask = projector.m_mask;
             }
-            if (this.rect != null)
+            if (rect != null)
             {
-                this.rect.zone = zone;
-                this.rect.turn = transform.rotation;
+                rect.zone = zone;
+                rect.turn = transform.rotation;
             }
         }
 
@@ -298,13 +297,13 @@ namespace ShrinkTotem
             {
                 nview.ClaimOwnership();
             }
-            ZDO z = nview.GetZDO();
+            ZDO zdo = nview.GetZDO();
             string echo;
             if (kind == Mark.Kind.Radius)
             {
                 ShrinkMath.Zone want = ShrinkMath.CircleTo(spot.x, spot.z, max);
-                z.Set(KShape, (int)ShrinkMath.Shape.Circle);
-                z.Set(KRadius, (float)want.Radius);
+                zdo.Set(KShape, (int)ShrinkMath.Shape.Circle);
+                zdo.Set(KRadius, (float)want.Radius);
                 echo = Module.T(
                     string.Format("Зона тотема: круг радиусом {0:0.#} м", want.Radius),
                     string.Format("Totem zone: a circle of {0:0.#} m", want.Radius));
@@ -313,16 +312,16 @@ namespace ShrinkTotem
             {
                 bool first = kind == Mark.Kind.Corner1;
                 // Only x and z of a corner are kept. Height plays no part in a rectangle.
-                z.Set(first ? KCornerA : KCornerB, new Vector3(spot.x, 0f, spot.z));
-                z.Set(first ? KHasA : KHasB, true);
+                zdo.Set(first ? KCornerA : KCornerB, new Vector3(spot.x, 0f, spot.z));
+                zdo.Set(first ? KHasA : KHasB, true);
                 // The rectangle is built only when both corner flags are set. After one corner the
                 // previous shape stays in force.
-                if (z.GetBool(first ? KHasB : KHasA, false))
+                if (zdo.GetBool(first ? KHasB : KHasA, false))
                 {
-                    Vector3 a = z.GetVec3(KCornerA, Vector3.zero);
-                    Vector3 b = z.GetVec3(KCornerB, Vector3.zero);
+                    Vector3 a = zdo.GetVec3(KCornerA, Vector3.zero);
+                    Vector3 b = zdo.GetVec3(KCornerB, Vector3.zero);
                     ShrinkMath.Zone want = ShrinkMath.RectBetween(a.x, a.z, b.x, b.z, max);
-                    z.Set(KShape, (int)ShrinkMath.Shape.Rect);
+                    zdo.Set(KShape, (int)ShrinkMath.Shape.Rect);
                     echo = Module.T(
                         string.Format("Зона тотема: прямоугольник {0:0.#} × {1:0.#} м", want.Width, want.Length),
                         string.Format("Totem zone: a rectangle {0:0.#} × {1:0.#} m", want.Width, want.Length));
@@ -353,12 +352,12 @@ namespace ShrinkTotem
             {
                 nview.ClaimOwnership();
             }
-            ZDO z = nview.GetZDO();
-            z.Set(KShape, (int)ShrinkMath.Shape.Default);
+            ZDO zdo = nview.GetZDO();
+            zdo.Set(KShape, (int)ShrinkMath.Shape.Default);
             // Clearing both flags means a new rectangle needs both corners marked again. The old
             // corner values and radius stay stored but go unused.
-            z.Set(KHasA, false);
-            z.Set(KHasB, false);
+            zdo.Set(KHasA, false);
+            zdo.Set(KHasB, false);
         }
 
         // The zone described for the player.

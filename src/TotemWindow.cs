@@ -204,10 +204,10 @@ internal static class TotemWindow
     // Tag carries each creature back out of ShrinkMath's ordering. Filled in place: the "all at
     // once" row holds this same list between rebuilds.
     list.Clear();
-    list.AddRange(ShrinkMath.Ordered(rows).Select(row => (Character)row.Tag!));
+    list.AddRange(ShrinkMath.Ordered(rows).Select(row => (Character)row.Tag));
     // Both views come from the same rows: one list per group when showing by kinds, otherwise one
     // single-creature list each.
-    lines = ByKind ? [.. ShrinkMath.Groups(rows).Select(group => group.Rows.Select(row => (Character)row.Tag!).ToList())] : [.. list.Select(c => new List<Character> { c })];
+    lines = ByKind ? [.. ShrinkMath.Groups(rows).Select(group => group.Rows.Select(row => (Character)row.Tag).ToList())] : [.. list.Select(c => new List<Character> { c })];
   }
 
   static void Refresh(bool now)
@@ -422,25 +422,25 @@ internal static class TotemWindow
     go.SetActive(false);
     go.transform.SetParent(parent, false);
     // a text with another font takes that window's own material, the others the game font's
-    TMP_Text text1 = go.AddComponent<TextMeshProUGUI>();
-    text1.font = face ?? font;
+    TMP_Text label = go.AddComponent<TextMeshProUGUI>();
+    label.font = face ?? font;
     // A given face takes the material passed with it. Without one, the game font's material is
     // used. A null material leaves the font's default in place.
     Material material = face ? faceMaterial : fontMaterial;
     if (material)
-      text1.fontSharedMaterial = material;
+      label.fontSharedMaterial = material;
     go.SetActive(true);
-    text1.fontSize = size;
-    text1.color = colour;
-    text1.alignment = align;
-    text1.raycastTarget = false;
-    text1.richText = true;
-    text1.textWrappingMode = wrap ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
+    label.fontSize = size;
+    label.color = colour;
+    label.alignment = align;
+    label.raycastTarget = false;
+    label.richText = true;
+    label.textWrappingMode = wrap ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
     // Widths are fixed, so text longer than its column is cut off rather than pushing the layout.
-    text1.overflowMode = TextOverflowModes.Truncate;
-    text1.text = text;
+    label.overflowMode = TextOverflowModes.Truncate;
+    label.text = text;
     Fit(go, width, -1);
-    return text1;
+    return label;
   }
 
   /// A fresh copy of a game button, stripped of its tooltips and listeners - active, interactable.
@@ -556,9 +556,9 @@ internal static class TotemWindow
     // Built once and kept across scene loads.
     UnityEngine.Object.DontDestroyOnLoad(canvas);
     // drawn above the game's own canvases
-    Canvas canvas1 = canvas.GetComponent<Canvas>();
-    canvas1.renderMode = RenderMode.ScreenSpaceOverlay;
-    canvas1.sortingOrder = AboveGame();
+    Canvas overlay = canvas.GetComponent<Canvas>();
+    overlay.renderMode = RenderMode.ScreenSpaceOverlay;
+    overlay.sortingOrder = AboveGame();
     scaler = canvas.GetComponent<CanvasScaler>();
     // The scale settings are copied from the inventory window's canvas so sizes match the game's
     // windows; Tick keeps the factor in step.
@@ -631,10 +631,10 @@ internal static class TotemWindow
 
     // one row per line with its one-step controls
     rows = Rect(panel, "rows");
-    VerticalLayoutGroup stack1 = rows.gameObject.AddComponent<VerticalLayoutGroup>();
-    stack1.spacing = 4;
-    stack1.childControlWidth = stack1.childControlHeight = true;
-    stack1.childForceExpandWidth = stack1.childForceExpandHeight = false;
+    VerticalLayoutGroup lineStack = rows.gameObject.AddComponent<VerticalLayoutGroup>();
+    lineStack.spacing = 4;
+    lineStack.childControlWidth = lineStack.childControlHeight = true;
+    lineStack.childForceExpandWidth = lineStack.childForceExpandHeight = false;
 
     // paging
     RectTransform pager = Row(panel);
